@@ -16,6 +16,11 @@ namespace DownloadDLL
         string strOldPath = "C:\\MES_API";
         string strLogName = "Log.txt";
 
+        static Sync()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         void OpenConnection()
         {
             conMain.Open();
