@@ -28,7 +28,7 @@ public class SyncTests : IDisposable
         cmd.ExecuteNonQuery();
         cmd.CommandText = "insert into JJ_Projects values ($key, $project); " +
             "insert into JJ_Project_MembersByKey (PROJECT_KEY, FILE_NAME, ORDER_NO) values ($key, $file, 1); " +
-            "insert into JJ_PROGRAMS (FILE_NAME, FILE_SIZE, IMAGE) values ($file, length($image), $image)";
+            "insert into JJ_PROGRAMS (FILE_NAME, IMAGE) values ($file, $image)";
         foreach (var p in projects)
         {
             cmd.Parameters.Clear();
