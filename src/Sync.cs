@@ -91,10 +91,15 @@ namespace DownloadDLL
                         fileStream.Close();
                     }
                 }
+                if (byteBLOB == null) { throw new Exception(FILE_NAME + "不存在！"); }
             }
             catch (Exception ex)
             {
                 throw ex;
+            }
+            finally
+            {
+                if (fileStream != null) { fileStream.Close(); }
             }
         }
 
@@ -137,11 +142,17 @@ namespace DownloadDLL
                 strComment = ex.Message;
                 strResult = "False";
 
-                FileStream file = new FileStream(strOldPath + "\\" + strLogName, FileMode.Append);
-                StreamWriter objStreamWriter = new StreamWriter(file, Encoding.GetEncoding("GB2312"));
-                objStreamWriter.WriteLine(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "  Download: " + SAVE_FLIENAME + "Fail！ Result:" + strComment);
-                objStreamWriter.Close();
-                file.Close();
+                try
+                {
+                    FileStream file = new FileStream(strOldPath + "\\" + strLogName, FileMode.Append);
+                    StreamWriter objStreamWriter = new StreamWriter(file, Encoding.GetEncoding("GB2312"));
+                    objStreamWriter.WriteLine(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "  Download: " + SAVE_FLIENAME + "Fail！ Result:" + strComment);
+                    objStreamWriter.Close();
+                    file.Close();
+                }
+                catch (Exception)
+                {
+                }
 
             }
             finally
