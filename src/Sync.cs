@@ -12,7 +12,7 @@ namespace DownloadDLL
         OracleTransaction tranMain = null;
         const string PROJECT_NAME = "AUTORUNCARD";
         const string FILE_NAME = "AUTORUNCARD.DLL";
-        const string SAVE_FLIENAME = "AutoRunCard.dll";
+        const string SAVE_FILENAME = "AutoRunCard.dll";
         string strOldPath = "C:\\MES_API";
         string strLogName = "Log.txt";
 
@@ -86,7 +86,7 @@ namespace DownloadDLL
                     {
                         byteBLOB = new byte[dr.GetBytes(11, 0, null, 0, int.MaxValue)];
                         dr.GetBytes(11, 0, byteBLOB, 0, byteBLOB.Length);
-                        fileStream = new FileStream(strOldPath+"\\"+SAVE_FLIENAME, FileMode.Create, FileAccess.Write);
+                        fileStream = new FileStream(strOldPath+"\\"+SAVE_FILENAME, FileMode.Create, FileAccess.Write);
                         fileStream.Write(byteBLOB, 0, byteBLOB.Length);
                         fileStream.Close();
                     }
@@ -130,7 +130,7 @@ namespace DownloadDLL
                     DownLoad(cmdMain, iProject_Key);
                     FileStream file = new FileStream(strOldPath + "\\" + strLogName, FileMode.Append);
                     StreamWriter objStreamWriter = new StreamWriter(file, Encoding.GetEncoding("GB2312"));
-                    objStreamWriter.WriteLine(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "  Download: " + SAVE_FLIENAME + "Successful！");
+                    objStreamWriter.WriteLine(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "  Download: " + SAVE_FILENAME + "Successful！");
                     objStreamWriter.Close();
                     file.Close();
 
@@ -146,7 +146,7 @@ namespace DownloadDLL
                 {
                     FileStream file = new FileStream(strOldPath + "\\" + strLogName, FileMode.Append);
                     StreamWriter objStreamWriter = new StreamWriter(file, Encoding.GetEncoding("GB2312"));
-                    objStreamWriter.WriteLine(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "  Download: " + SAVE_FLIENAME + "Fail！ Result:" + strComment);
+                    objStreamWriter.WriteLine(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "  Download: " + SAVE_FILENAME + "Fail！ Result:" + strComment);
                     objStreamWriter.Close();
                     file.Close();
                 }
