@@ -35,7 +35,7 @@ namespace DownloadDLL
             }
         }
 
-        bool ProjectHasExit(OracleCommand cmdora, string sProject_Name, out int iProject_Key)
+        bool ProjectExists(OracleCommand cmdora, string sProject_Name, out int iProject_Key)
         {
             iProject_Key = 0;
             try
@@ -120,7 +120,7 @@ namespace DownloadDLL
                     Directory.CreateDirectory(strOldPath);
                 }
 
-                if (!ProjectHasExit(cmdMain, PROJECT_NAME, out iProject_Key))
+                if (!ProjectExists(cmdMain, PROJECT_NAME, out iProject_Key))
                 {
                     strComment = "AUTORUNCARD不存在！";
                     strResult = "False";
